@@ -96,8 +96,14 @@ public class JobTests : IDisposable
         Make("Users/alice/AppData/Local/Quavilor/Software Launcher/sub/f");
         Make("Users/alice/AppData/Local/Quavilor/Other/f");
         Make("Users/bob/AppData/Local/Other/f");
+        Make("Users/carol/AppData/Local/Quavilor/Software Launcher/f");
+        // The profile visited first holds a file that can't be deleted, as a locked one on Windows.
+        string first = Directory.GetDirectories(P("Users"))[0], locked = first + "/AppData/Local/Quavilor/Software Launcher/locked";
+        Make(Path.GetRelativePath(dir, locked));
+        Process.Start("chattr", new[] { "+i", locked })!.WaitForExit();
         Assert.Equal(0, Run("/usr/lib/mono/4.5/installutil.exe", "/u", Dll));
-        Assert.False(Directory.Exists(P("Users/alice/AppData/Local/Quavilor/Software Launcher")));
+        Process.Start("chattr", new[] { "-i", locked })!.WaitForExit();
+        Assert.Equal(new[] { first }, Directory.GetDirectories(P("Users")).Where(u => Directory.Exists(u + "/AppData/Local/Quavilor/Software Launcher")));
         Assert.True(File.Exists(P("Users/alice/AppData/Local/Quavilor/Other/f")) && File.Exists(P("Users/bob/AppData/Local/Other/f")));
     }
 

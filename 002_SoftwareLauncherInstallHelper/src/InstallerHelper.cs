@@ -43,8 +43,14 @@ namespace Software_Launcher_InstallHelper
                 // Every subfolder is treated as a profile, including shared ones; folders without
                 // this path are skipped.
                 string strLev1Dir = Lev1Dir.FullName + "\\AppData\\Local\\Quavilor\\Software Launcher";
-                if (Directory.Exists(strLev1Dir))
-                    Directory.Delete(strLev1Dir, true);
+                // A profile whose folder can't be deleted, such as one holding a locked file, is
+                // passed over so that the other profiles are still cleaned and the uninstall goes on.
+                try
+                {
+                    if (Directory.Exists(strLev1Dir))
+                        Directory.Delete(strLev1Dir, true);
+                }
+                catch { }
             }
         }
     }
